@@ -483,28 +483,18 @@ namespace OT
         {
             StringBuilder sb = new StringBuilder();
             char c;
-            bool convert = false;
             for (int i = 0; i < s.Length; i++)
             {
                 c = s[i];
                 if (c >= '\x20' && c <= '\x7e')
                 {
                     // increase speed for ASCII chr
-                    if (convert && IsAlphaNumeric(c))
-                    {
-                        sb.Append(' ');
-                        convert = false;
-                    }
                     sb.Append(c);
                 }
                 else
                     if (c == '\r') { sb.Append("\\par\r\n"); continue; }
                     else if (c == '\n') continue;
-                    else
-                    {
-                        sb.Append("'" + Hex((byte)c));
-                        convert = true;
-                    }
+                    else sb.Append("\\'" + Hex((byte)c));
             }
             return sb.ToString();
         }
