@@ -77,7 +77,7 @@ namespace OT
                  "home-phone", "mobile", "ip-phone", "e-mail", "home-page", "information", "description", 
                  "office-name"};
 
-        public Hashtable htTemplates = new Hashtable(2048, .5f);
+        public Hashtable htTemplates = Hashtable.Synchronized(new Hashtable(2048, .5f));     // the Template Server's thread changes it too
         public fEditTemplate fEdit = null;
 
         public bool bWorkOffline = false;
@@ -255,6 +255,7 @@ namespace OT
         public void btnOpt_Click(object sender)
         {
             string isADHost = sADHost;
+            string isTSHost = sTSHost;
 
             OutlookTemplates.Options frm = new OutlookTemplates.Options();
             frm.master = this;
@@ -276,6 +277,7 @@ namespace OT
                 else sADHost = "";
 
                 if (sADHost != "" && sADHost != isADHost) ADGetData();
+                if (sTSHost != isTSHost) SvrDisconnect();         // Configure connects to the new host
             }
 
             SaveConf();
@@ -432,7 +434,7 @@ namespace OT
                         txtRange.Text = rbT.Text;
                         Rtf2Range(Rtf, txtRange);
                     }
-                    catch { }
+                    catch (System.Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }
                 }
             }
         }
@@ -443,13 +445,13 @@ namespace OT
             {
                 if (htTemplates.ContainsKey(tpt))
                 {
-                    htTemplates.Remove(tpt);
                     try
                     {
                         LocalDeleteTemplate(tpt);
+                        htTemplates.Remove(tpt);
                         if (socOTSvr != null) socOTSvr.Send(Encoding.Default.GetBytes("ot_del \"" + tpt + "\"\r\n"));
                     }
-                    catch { }
+                    catch (System.Exception ex) { MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }
                 }
             }
             catch (System.Exception ex) { MessageBox.Show(ex.Message); }
@@ -488,7 +490,8 @@ namespace OT
                 c = s[i];
                 if (c >= '\x20' && c <= '\x7e')
                 {
-                    // increase speed for ASCII chr
+                    // increase speed for ASCII chr; RTF's own \ { } are escaped
+                    if (c == '\\' || c == '{' || c == '}') sb.Append('\\');
                     sb.Append(c);
                 }
                 else
@@ -727,8 +730,8 @@ namespace OT
 
         public void SvrDisconnect()
         {
+            if (thrOTSvr != null) thrOTSvr.Abort();          // first, so that the thread stops as its socket closes
             if (socOTSvr != null) socOTSvr.Close();
-            if (thrOTSvr != null) thrOTSvr.Abort();
             thrOTSvr = null;
             socOTSvr = null;
         }
@@ -772,6 +775,7 @@ namespace OT
                                 fEdit.EnumTemplates();
                                 break;
                             case "ot_enum_end":
+                                fEdit.EnumTemplates();
                                 break;
                             case "ot_del":
                                 name = SOLTAZOProtocol.GetStrPar(arr, ref i);
@@ -835,10 +839,10 @@ namespace OT
 
         public string EncodeTemplateName(string nm)
         {
-            int l = nm.Length;
+            byte[] tnbytes = Encoding.Default.GetBytes(nm);
+            int l = tnbytes.Length;
             byte[] ba = new byte[(l << 1) + 4];
             Array.Copy(Encoding.Default.GetBytes(".tpt"), 0, ba, (l << 1), 4);
-            byte[] tnbytes = Encoding.Default.GetBytes(nm);
             for (int i = 0, j = 0; i < l; i++, j += 2)
             {
                 byte b = tnbytes[i];
@@ -865,12 +869,14 @@ namespace OT
 
             if (File.Exists(filename))
             {
-                FileStream f = File.OpenRead(filename);
-                HotKey = (char)f.ReadByte();
-                byte[] Contents = new byte[f.Length - 1];
-                f.Read(Contents, 0, (int)f.Length - 1);
-                f.Close();
-                return Contents;
+                using (FileStream f = File.OpenRead(filename))
+                {
+                    HotKey = (char)f.ReadByte();
+                    byte[] Contents = new byte[f.Length - 1];
+                    f.Read(Contents, 0, (int)f.Length - 1);
+                    f.Close();
+                    return Contents;
+                }
             }
             else
             {
@@ -929,9 +935,9 @@ namespace OT
                           }
                           catch { }
                       }
-            if (DC == "")
+            if (DC == "" || RevHost != "*")
             {
-                if (RevHost != "") DC = RevHost; else       //cached active host
+                if (RevHost != "*") DC = RevHost; else       //the given domain controller
                 {
                     DC = sDomain;
                 }
@@ -947,7 +953,7 @@ namespace OT
                 ds.Filter = "(&(objectClass=user)(SamAccountName=" + LdapEscape(Environment.UserName) + "))";
                 ds.SearchScope = SearchScope.Subtree;
                 SearchResultCollection srcusr = ds.FindAll();
-                if (srcusr.Count == 0) return;
+                if (srcusr.Count == 0) throw new InvalidOperationException("No such user");
                 SearchResult srusr = srcusr[0];
                 DirectoryEntry deusr = srusr.GetDirectoryEntry();
                 foreach (string fld in saUsrFld)
@@ -957,6 +963,7 @@ namespace OT
                     else saUsrDat[i] = String.Empty;
                     i++;
                 }
+                deusr.Dispose(); srcusr.Dispose(); ds.Dispose(); de.Dispose();
                 ADEnable(true);
                 bADRead = true;
             }
@@ -974,7 +981,7 @@ namespace OT
                 {
                     StringBuilder sb = new StringBuilder();
                     foreach (string s in saUsrDat)
-                        sb = sb.Append(s + "\r\n");
+                        sb = sb.Append(s.Replace("\r\n", "\r") + "\r\n");      // a value's own line ends stay in its line; Text2Rtf reads \r alone as one
                     File.WriteAllText(sUserSettings + "OT AD Cache.dat", sb.ToString(), ASCIIEncoding.Default);
                 }
             }
@@ -993,8 +1000,8 @@ namespace OT
             {
                 try
                 {
-                    DirectoryEntry r = new DirectoryEntry("LDAP://" + sDomain + "/rootDSE");
-                    host = r.Properties["dnsHostName"][0].ToString();
+                    using (DirectoryEntry r = new DirectoryEntry("LDAP://" + sDomain + "/rootDSE"))
+                        host = r.Properties["dnsHostName"][0].ToString();
                 }
                 catch
                 {

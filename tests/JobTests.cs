@@ -177,7 +177,8 @@ namespace Tests
         [Fact]
         public void TemplateServerSharesWhatOneAddinSavesWithTheOthers()
         {
-            Process server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TemplateServer.exe") + "\"") { UseShellExecute = false });
+            Func<string, Process> start = address => Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TemplateServer.exe") + "\" " + address) { UseShellExecute = false });
+            Process server = start("127.0.0.1"), other = start("127.0.0.2");
             try
             {
                 using (Inspector a = new Inspector(ts: "127.0.0.1"))
@@ -192,23 +193,36 @@ namespace Tests
                     Assert.True(Inspector.WaitFor(() => b.Combo.Items.Contains("Shared")));
                     Assert.Equal(((AddinModule.Tpt)a.Addin.htTemplates["Shared"]).Contents, ((AddinModule.Tpt)b.Addin.htTemplates["Shared"]).Contents);
 
+                    Thread connection = b.Addin.thrOTSvr;
+                    Inspector.Answer<Options>(f => { f.tTSS.Text = "127.0.0.2"; f.DialogResult = DialogResult.OK; });
+                    b.Click("Options");                     // another server, with no templates
+                    Assert.True(connection.Join(5000));
+                    Assert.True(Inspector.WaitFor(() => b.Addin.bIsTSConnected && b.Combo.Items.Count == 0));
+
                     server.Kill();
-                    Assert.True(Inspector.WaitFor(() => b.Item("TS").ToolTipText == "Template Server status: Not responding"));
+                    Assert.True(Inspector.WaitFor(() => a.Item("TS").ToolTipText == "Template Server status: Not responding"));
+                    Assert.Equal("Template Server status: Connection established", b.Item("TS").ToolTipText);
                 }
             }
-            finally { if (!server.HasExited) server.Kill(); }
+            finally { foreach (Process p in new[] { server, other }) if (!p.HasExited) p.Kill(); }
         }
 
         [Fact]
         public void ActiveDirectoryFillsTheUsersFieldsIntoAnInsertedTemplate()
         {
-            using (Inspector o = new Inspector(ad: "127.0.0.1", template: "Sig", rtf: @"{\rtf1\ansi (first-name) (last-name), (e-mail)\par}"))
+            using (Inspector o = new Inspector(ad: "127.0.0.1", template: "Sig", rtf: @"{\rtf1\ansi (first-name) (last-name), (e-mail) / (description)\par}"))
             {
                 Assert.Equal("Last Active Directory status: Connection established", o.Item("AD").ToolTipText);
                 o.Choose("Sig");
                 o.Click("Insert");
                 Assert.StartsWith("Anna Müller, anna.mueller@example.test", o.Body.Text);
                 Assert.StartsWith("Anna\r\n", File.ReadAllText(Path.Combine(o.Settings, "OT AD Cache.dat")));
+
+                Inspector.Answer<Options>(f => { f.tADS.Text = "127.0.0.1:1"; f.DialogResult = DialogResult.OK; });
+                o.Click("Options");                         // AD gone: the cache serves, the two-line info included
+                o.Body.Clear();
+                o.Click("Insert");
+                Assert.StartsWith("Anna Müller, anna.mueller@example.test / Sales team", o.Body.Text);
             }
         }
 
