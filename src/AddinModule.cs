@@ -359,8 +359,6 @@ namespace OT
             if (inspector.IsWordMail()
             && inspector.EditorType == Outlook.OlEditorType.olEditorWord)
             {
-                Microsoft.Office.Interop.Word.Document document =
-                            (Microsoft.Office.Interop.Word.Document)inspector.WordEditor;
                 fEdit.Show();
                 fEdit.TopMost = true;
                 fEdit.BringToFront();
@@ -386,7 +384,6 @@ namespace OT
 
         private void Initialization()
         {
-            System.Version V1 = new System.Version("1.0.0.0");
             string LocalSettings = System.Environment.GetEnvironmentVariable("CommonProgramFiles");
             if (!Directory.Exists(LocalSettings + "\\OutlookTemplates"))
                 Directory.CreateDirectory(LocalSettings + "\\OutlookTemplates");
@@ -611,7 +608,7 @@ namespace OT
             Thread t = new Thread(proc);
             t.TrySetApartmentState(ApartmentState.STA);
             cp.waiter.Reset();
-            t.Start((object)cp);
+            t.Start(cp);
             cp.waiter.WaitOne();
         }
 
@@ -697,7 +694,7 @@ namespace OT
                                 int i;
                                 do
                                 {
-                                    i = ad.socOTSvr.Receive(arr, 65536, SocketFlags.None);
+                                    i = ad.socOTSvr.Receive(arr, arr.Length, SocketFlags.None);
                                     if (i != 0)
                                     {
                                         byte[] arr2 = new byte[i];
@@ -922,7 +919,6 @@ namespace OT
             catch { }
 
             bool bADRead = false;
-            string RevHost=sADHost; 
             string DC = DCN.s;
 
             if (DC != "") try { DC = Dns.GetHostEntry(DC).AddressList[0].ToString(); }
@@ -935,9 +931,9 @@ namespace OT
                           }
                           catch { }
                       }
-            if (DC == "" || RevHost != "*")
+            if (DC == "" || sADHost != "*")
             {
-                if (RevHost != "*") DC = RevHost; else       //the given domain controller
+                if (sADHost != "*") DC = sADHost; else       //the given domain controller
                 {
                     DC = sDomain;
                 }

@@ -78,7 +78,7 @@ namespace OT
 				if (pos >= length)
 					return null;
 				// A plain field ends at the first byte at or below a space.
-				while ((byte)' ' < arr[pos])
+				while (' ' < arr[pos])
 				{
 					if (++pos >= length)
 						break;
@@ -146,7 +146,7 @@ namespace OT
 			{
 				if (pos >= length)
 					return;
-				while ((byte)' ' < arr[pos])
+				while (' ' < arr[pos])
 				{
 					if (++pos >= length)
 						break;
