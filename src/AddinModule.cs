@@ -978,7 +978,7 @@ namespace OT
                     StringBuilder sb = new StringBuilder();
                     foreach (string s in saUsrDat)
                         sb = sb.Append(s.Replace("\r\n", "\r") + "\r\n");      // a value's own line ends stay in its line; Text2Rtf reads \r alone as one
-                    File.WriteAllText(sUserSettings + "OT AD Cache.dat", sb.ToString(), ASCIIEncoding.Default);
+                    File.WriteAllText(sUserSettings + "OT AD Cache.dat", sb.ToString(), Encoding.Default);
                 }
             }
             catch { }
